@@ -14,6 +14,7 @@ namespace VelmeVia.Controllers
     {
         VelnetorEntities db = new VelnetorEntities();
         string botToken = "YOUR_BOT_TOKEN";
+        string botApi = System.Configuration.ConfigurationManager.AppSettings["TelegramBotApi"];
         public ActionResult Index()
         {
             return View();
@@ -365,7 +366,7 @@ namespace VelmeVia.Controllers
 
             try
             {
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create("https://api.telegram.org/bot" + botToken + "/SendMessage");
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(botApi + botToken + "/SendMessage");
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 httpWebRequest.ContentType = "application/json";
                 httpWebRequest.Method = "POST";
@@ -375,7 +376,7 @@ namespace VelmeVia.Controllers
                 {
                     using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                     {
-                        var ss = new JavaScriptSerializer().Serialize(new { chat_id, text, removeBtn });
+                        var ss = new JavaScriptSerializer().Serialize(new { chat_id, text, reply_markup = removeBtn });
                         streamWriter.Write(ss);
                     }
                 }
@@ -389,7 +390,7 @@ namespace VelmeVia.Controllers
                             {
                                 using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                                 {
-                                    var ss = new JavaScriptSerializer().Serialize(new { chat_id, text, replyKeyboardMarkup });
+                                    var ss = new JavaScriptSerializer().Serialize(new { chat_id, text, reply_markup = replyKeyboardMarkup });
                                     streamWriter.Write(ss);
                                 }
                             }
@@ -433,7 +434,7 @@ namespace VelmeVia.Controllers
 
             try
             {
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create("https://api.telegram.org/bot" + botToken + "/sendPhoto");
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(botApi + botToken + "/sendPhoto");
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 httpWebRequest.ContentType = "application/json";
                 httpWebRequest.Method = "POST";
@@ -443,7 +444,7 @@ namespace VelmeVia.Controllers
                 {
                     using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                     {
-                        var ss = new JavaScriptSerializer().Serialize(new { chat_id, text, photo });
+                        var ss = new JavaScriptSerializer().Serialize(new { chat_id, caption = text, photo });
                         streamWriter.Write(ss);
                     }
                 }
@@ -451,7 +452,7 @@ namespace VelmeVia.Controllers
                 {
                     using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                     {
-                        var ss = new JavaScriptSerializer().Serialize(new { chat_id, text, reply_markup });
+                        var ss = new JavaScriptSerializer().Serialize(new { chat_id, caption = text, photo, reply_markup });
                         streamWriter.Write(ss);
                     }
                 }
@@ -539,7 +540,7 @@ namespace VelmeVia.Controllers
 
             try
             {
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create("https://api.telegram.org/bot" + botToken + "/sendMediaGroup");
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(botApi + botToken + "/sendMediaGroup");
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 httpWebRequest.ContentType = "application/json";
                 httpWebRequest.Method = "POST";

@@ -1,0 +1,1 @@
+<%@ Application Inherits="VelmeVia.MvcApplication" Language="C#" %>

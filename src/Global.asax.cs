@@ -1,0 +1,19 @@
+using VelmeVia.Models;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+
+namespace VelmeVia
+{
+    public class MvcApplication : HttpApplication
+    {
+        protected void Application_Start()
+        {
+            RouteTable.Routes.MapRoute("Default", "{controller}/{action}/{id}", new { controller = "Home", action = "Index", id = UrlParameter.Optional });
+            using (var db = new VelnetorEntities())
+            {
+                db.Database.EnsureCreated();
+            }
+        }
+    }
+}
