@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD RUN=/tmp/velmevia PG=/usr/lib/postgresql/15/bin
-if ! command -v fastcgi-mono-server4 nginx curl >/dev/null || [ ! -x $PG/initdb ]; then
+if ! { command -v fastcgi-mono-server4 && command -v nginx && command -v curl; } >/dev/null || [ ! -x $PG/initdb ]; then
     apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-complete mono-fastcgi-server4 nginx-light postgresql curl
 fi
 mkdir -p $RUN/pg && chown postgres $RUN/pg

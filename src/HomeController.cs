@@ -87,6 +87,11 @@ namespace VelmeVia.Controllers
                         }
                     }
                     var productDetails = db.Products.Where(r => r.id == user.ProductId).FirstOrDefault();
+                    if (productDetails == null)
+                    {
+                        sendMessage(result.message.chat.id, "محصول مورد نظر شما موجود نمی باشد", null, null, null, null, null, null, null);
+                        return new HttpStatusCodeResult(HttpStatusCode.OK);
+                    }
                     if (MarketerDetails == null || MarketerDetails.IncrementalCoefficient == null || MarketerDetails.IncrementalCoefficient == 0)
                     {
                         bs.MarketerCommissionValue = productDetails.Commission;
@@ -128,7 +133,7 @@ namespace VelmeVia.Controllers
                         foreach (var item in productGallery)
                         {
                             InputMediaPhoto photo = new InputMediaPhoto();
-                            photo.media = "https://shop.example" + item.big + "?time=" + DateTime.Now.ToString();
+                            photo.media = "https://shop.example" + item.big + "?time=" + Uri.EscapeDataString(DateTime.Now.ToString());
                             photo.type = "photo";
                             photo.caption = product.title;
                             inputPhotos.Add(photo);
@@ -175,8 +180,8 @@ namespace VelmeVia.Controllers
                 {
                     inputText = inputText.Replace("/start ", string.Empty);
                     var generalsetting = db.Settings.FirstOrDefault();
-                    string MarketerCode = inputText.Substring(0, 4);
-                    string ProductCode = inputText.Substring(4, 4);
+                    string MarketerCode = inputText.PadRight(8).Substring(0, 4);
+                    string ProductCode = inputText.PadRight(8).Substring(4, 4);
                     var productDetails = db.Products.Where(r => r.Code == ProductCode).FirstOrDefault();
                     var marketerDetails = db.Marketers.Where(r => r.Code == MarketerCode).FirstOrDefault();
                     if (productDetails != null)
@@ -185,8 +190,8 @@ namespace VelmeVia.Controllers
                         if (marketerDetails != null)
                         {
                             user.MarketerId = marketerDetails.id;
-                            db.SaveChanges();
                         }
+                        db.SaveChanges();
                         string QQ = string.Empty;
                         QQ = "سلام " + user.Name + " عزیز" + Environment.NewLine;
                         QQ = QQ + productDetails.title + " که شما انتخاب کردین ، قیمتش " + numerical(productDetails.price.ToString()) + " تومان هستش و هزینه ارسالش برای تهران " +
@@ -206,13 +211,18 @@ namespace VelmeVia.Controllers
                 }
                 else
                 {
-                    if (inputText.Length == 11 && inputText.Substring(0, 2) == "09")
+                    if (inputText != null && inputText.Length == 11 && inputText.Substring(0, 2) == "09")
                     {
                         user.MobileNumber = inputText;
                         db.SaveChanges();
                         int ProductId = Convert.ToInt32(user.ProductId);
 
                         Product p = db.Products.Where(r => r.id == ProductId).FirstOrDefault();
+                        if (p == null)
+                        {
+                            sendMessage(result.message.chat.id, "محصول مورد نظر شما موجود نمی باشد", null, null, null, null, null, null, null);
+                            return new HttpStatusCodeResult(HttpStatusCode.OK);
+                        }
                         var userIsExit = db.Users.Where(r => r.mobile == user.MobileNumber.Trim()).FirstOrDefault();
                         if (userIsExit == null)
                         {
@@ -288,7 +298,7 @@ namespace VelmeVia.Controllers
                             foreach (var item in productGallery)
                             {
                                 InputMediaPhoto photo = new InputMediaPhoto();
-                                photo.media = "https://shop.example" + item.big + "?time=" + DateTime.Now.ToString();
+                                photo.media = "https://shop.example" + item.big + "?time=" + Uri.EscapeDataString(DateTime.Now.ToString());
                                 photo.type = "photo";
                                 photo.caption = p.title;
                                 inputPhotos.Add(photo);
@@ -356,10 +366,13 @@ namespace VelmeVia.Controllers
 
 
         }
+        static object noteLock = new object();
         private void Note(string text)
         {
-            string temp = System.IO.File.ReadAllText(Server.MapPath("~/Log.txt")) + Environment.NewLine + "Log : " + text + Environment.NewLine;
-            System.IO.File.WriteAllText(Server.MapPath("~/Log.txt"), temp);
+            lock (noteLock)
+            {
+                System.IO.File.AppendAllText(Server.MapPath("~/Log.txt"), Environment.NewLine + "Log : " + text + Environment.NewLine);
+            }
         }
         public void sendMessage(string chat_id, string text, string parse_mode, bool? disable_web_page_preview, bool? disable_notification, int? reply_to_message_id, InlineKeyboardMarkup reply_markup, ReplyKeyboardMarkup replyKeyboardMarkup, ReplyKeyboardRemove removeBtn)
         {
@@ -424,8 +437,10 @@ namespace VelmeVia.Controllers
             }
             catch (Exception ee)
             {
-                string temp = System.IO.File.ReadAllText(Server.MapPath("~/test.txt")) + Environment.NewLine + "Send Message ERROR : " + ee.ToString() + Environment.NewLine;
-                System.IO.File.WriteAllText(Server.MapPath("~/test.txt"), temp);
+                lock (noteLock)
+                {
+                    System.IO.File.AppendAllText(Server.MapPath("~/test.txt"), Environment.NewLine + "Send Message ERROR : " + ee.ToString() + Environment.NewLine);
+                }
             }
 
         }
@@ -464,8 +479,10 @@ namespace VelmeVia.Controllers
             }
             catch (Exception ee)
             {
-                string temp = System.IO.File.ReadAllText(Server.MapPath("~/test.txt")) + Environment.NewLine + "ERROR : " + ee.ToString() + Environment.NewLine;
-                System.IO.File.WriteAllText(Server.MapPath("~/test.txt"), temp);
+                lock (noteLock)
+                {
+                    System.IO.File.AppendAllText(Server.MapPath("~/test.txt"), Environment.NewLine + "ERROR : " + ee.ToString() + Environment.NewLine);
+                }
             }
 
         }
@@ -559,8 +576,10 @@ namespace VelmeVia.Controllers
             }
             catch (Exception ee)
             {
-                string temp = System.IO.File.ReadAllText(Server.MapPath("~/test.txt")) + Environment.NewLine + "Send Message ERROR : " + ee.ToString() + Environment.NewLine;
-                System.IO.File.WriteAllText(Server.MapPath("~/test.txt"), temp);
+                lock (noteLock)
+                {
+                    System.IO.File.AppendAllText(Server.MapPath("~/test.txt"), Environment.NewLine + "Send Message ERROR : " + ee.ToString() + Environment.NewLine);
+                }
             }
 
         }

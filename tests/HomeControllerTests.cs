@@ -101,6 +101,10 @@ namespace VelmeVia.Tests
 
             Post(101, "/start M101ZZZZ");
             Assert.Equal("محصول مورد نظر شما موجود نمی باشد", Sent(101).Last().GetProperty("text").GetString());
+
+            var other = Seed("P106", "M106", null, null, 1).Split('|')[1];
+            Post(101, "/start ZZZZP106");
+            Assert.Equal(other, Row("SELECT \"ProductId\" FROM \"Telegram_Customers\" WHERE \"ChatId\" = @p0", "101"));
         }
 
         [Fact]
