@@ -99,8 +99,8 @@ namespace VelmeVia.Controllers
                     else
                     {
                         var percentage = MarketerDetails.IncrementalCoefficient.Value / 100f;
-                        var Der = Convert.ToDouble(percentage * productDetails.Commission);
-                        bs.MarketerCommissionValue = Convert.ToInt64(productDetails.Commission + Der);
+                        var increment = Convert.ToDouble(percentage * productDetails.Commission);
+                        bs.MarketerCommissionValue = Convert.ToInt64(productDetails.Commission + increment);
                     }
 
                     bs.CallCenterStatus = "درحال بررسی";
@@ -192,15 +192,15 @@ namespace VelmeVia.Controllers
                             user.MarketerId = marketerDetails.id;
                         }
                         db.SaveChanges();
-                        string QQ = string.Empty;
-                        QQ = "سلام " + user.Name + " عزیز" + Environment.NewLine;
-                        QQ = QQ + productDetails.title + " که شما انتخاب کردین ، قیمتش " + numerical(productDetails.price.ToString()) + " تومان هستش و هزینه ارسالش برای تهران " +
+                        string offerText = string.Empty;
+                        offerText = "سلام " + user.Name + " عزیز" + Environment.NewLine;
+                        offerText = offerText + productDetails.title + " که شما انتخاب کردین ، قیمتش " + numerical(productDetails.price.ToString()) + " تومان هستش و هزینه ارسالش برای تهران " +
                             numerical(generalsetting.DeliveryPriceUrban.ToString()) + " تومان و برای شهرستان " + numerical(generalsetting.DeliveryPriceRural.ToString()) + " تومان هست." + Environment.NewLine;
-                        QQ = QQ + "و اگر بخوام خلاصه توضیح بدم : " + Environment.NewLine;
-                        QQ = QQ + productDetails.telegramText + Environment.NewLine;
-                        QQ = QQ + "لطفا برای ثبت سفارش و یا دیدن عکس های بیشتر از محصول ، شماره موبایلتون رو بفرستید . 😊🙏" + Environment.NewLine;
-                        QQ = QQ + "( یک شماره تلفن روشن و درست مثل 09121234567 )";
-                        sendMessage(result.message.chat.id, QQ, null, null, null, null, null, reply_markup, null);
+                        offerText = offerText + "و اگر بخوام خلاصه توضیح بدم : " + Environment.NewLine;
+                        offerText = offerText + productDetails.telegramText + Environment.NewLine;
+                        offerText = offerText + "لطفا برای ثبت سفارش و یا دیدن عکس های بیشتر از محصول ، شماره موبایلتون رو بفرستید . 😊🙏" + Environment.NewLine;
+                        offerText = offerText + "( یک شماره تلفن روشن و درست مثل 09121234567 )";
+                        sendMessage(result.message.chat.id, offerText, null, null, null, null, null, reply_markup, null);
                         return new HttpStatusCodeResult(HttpStatusCode.OK);
                     }
                     else
@@ -266,8 +266,8 @@ namespace VelmeVia.Controllers
                         else
                         {
                             var percentage = MarketerDetails.IncrementalCoefficient.Value / 100f;
-                            var Der = Convert.ToDouble(percentage * productDetails.Commission);
-                            bs.MarketerCommissionValue = Convert.ToInt64(productDetails.Commission + Der);
+                            var increment = Convert.ToDouble(percentage * productDetails.Commission);
+                            bs.MarketerCommissionValue = Convert.ToInt64(productDetails.Commission + increment);
                         }
 
                         bs.CallCenterStatus = "درحال بررسی";
@@ -338,8 +338,8 @@ namespace VelmeVia.Controllers
             try
             {
 
-                var test = db.Telegram_Customers.Where(r => r.ChatId == result.message.chat.id).FirstOrDefault();
-                if (test == null)
+                var customer = db.Telegram_Customers.Where(r => r.ChatId == result.message.chat.id).FirstOrDefault();
+                if (customer == null)
                 {
 
                     Telegram_Customers tm = new Telegram_Customers();
@@ -354,7 +354,7 @@ namespace VelmeVia.Controllers
                 }
                 else
                 {
-                    return test;
+                    return customer;
                 }
             }
             catch (Exception ex)
