@@ -383,8 +383,6 @@ namespace VelmeVia.Controllers
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 httpWebRequest.ContentType = "application/json";
                 httpWebRequest.Method = "POST";
-                ForceReply fr = new ForceReply();
-                fr.force_reply = true;
                 if (removeBtn != null)
                 {
                     using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
@@ -399,15 +397,11 @@ namespace VelmeVia.Controllers
                     {
                         if (replyKeyboardMarkup != null)
                         {
-                            if (replyKeyboardMarkup != null)
+                            using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                             {
-                                using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
-                                {
-                                    var ss = new JavaScriptSerializer().Serialize(new { chat_id, text, reply_markup = replyKeyboardMarkup });
-                                    streamWriter.Write(ss);
-                                }
+                                var ss = new JavaScriptSerializer().Serialize(new { chat_id, text, reply_markup = replyKeyboardMarkup });
+                                streamWriter.Write(ss);
                             }
-
                         }
                         else
                         {
@@ -453,8 +447,6 @@ namespace VelmeVia.Controllers
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 httpWebRequest.ContentType = "application/json";
                 httpWebRequest.Method = "POST";
-                ForceReply fr = new ForceReply();
-                fr.force_reply = true;
                 if (reply_markup == null)
                 {
                     using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))

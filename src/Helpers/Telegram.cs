@@ -48,10 +48,6 @@ namespace VelmeVia.Helpers
         public string media { get; set; }
         public string caption { get; set; }
     }
-    public class ForceReply
-    {
-        public bool force_reply { get; set; }
-    }
     public class InlineKeyboardMarkup
     {
         public List<List<InlineKeyboardButton>> inline_keyboard { get; set; }
